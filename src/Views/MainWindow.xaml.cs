@@ -1,0 +1,10 @@
+namespace pelvaZa.Views
+{
+    public partial class MainWindow
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
