@@ -24,6 +24,9 @@ export LAUNCHER_TEST_SFTP_PORT=$(free_port) LAUNCHER_TEST_SERVER_PORT=$(free_por
 export LAUNCHER_TEST_STUBS="$root/stubs"
 # Utils.LOCAL_APPDATA follows LocalApplicationData, which is XDG_DATA_HOME on Linux.
 export XDG_DATA_HOME="$work/data"
+# The tests' own temporary folders go with the rest.
+export TMPDIR="$work/tmp"
+mkdir -p "$TMPDIR"
 
 # SFTP: the account, its package tree, and sshd with a config of its own.
 if [ ! -x /usr/sbin/sshd ]; then
