@@ -61,9 +61,11 @@ namespace pelvaZa.Services
         public void OpenOffice(Connection connection)
         {
             string executable = FindBackOffice(connection);
+            if (executable == null)
+                return;
             Uri address = new Uri(connection.ServerAddress);
             ServerResponse response = GetServerInfo(address);
-            if (executable == null || response == null)
+            if (response == null)
                 return;
 
             // The client reads <AdditionalTmpFolder>/config/backclient.config.xml.
