@@ -37,6 +37,9 @@ namespace pelvaZa.Tests
                 var read = service.ReadFromXml();
                 Assert.Equal(Text(TwoConnections()), Text(read));
                 Assert.Equal(new[] { "RMS", "CHAIN" }, read.Select(c => c.Edition));
+                // The saved password reads back, but its text never shows the password.
+                Assert.Equal("secret", read[0].Password);
+                Assert.DoesNotContain("secret", read[0].ToString());
             }
         }
 

@@ -110,13 +110,15 @@ namespace pelvaZa.Models
                     {
                         Directory.CreateDirectory(tmpDir);
                     }
+                    bool found = false;
                     foreach (var file in files)
                     {
                         // Only the subfolder whose name equals the edition, ignoring case, is
-                        // downloaded; if none matches, nothing is installed and no error is
-                        // reported.
+                        // downloaded; if none matches, nothing is installed and that is reported
+                        // as an error below.
                         if (string.Equals(file.Name, editionVersion.Edition, StringComparison.OrdinalIgnoreCase))
                         {
+                            found = true;
                             List<SftpFile> msiFiles = new List<SftpFile>();
                             sftp.ListDirectory(file.FullName, true, ref msiFiles);
 
@@ -130,7 +132,9 @@ namespace pelvaZa.Models
                             long downloaded = 0;
                             foreach (var msiFile in msiFiles)
                             {
-                                long _bytes = 0;
+                                // Starts from the batch's count, so a file that reports no
+                                // progress, such as an empty one, keeps the count.
+                                long _bytes = downloaded;
                                 sftp.DownloadFile(msiFile, tmpDir, (bytes) => {
                                     // Progress for the whole batch: with a 100 MB file already
                                     // done and 50 of the next file's bytes downloaded out of 200
@@ -160,12 +164,14 @@ namespace pelvaZa.Models
                                 process.StartInfo.CreateNoWindow = false;
                                 process.StartInfo.UseShellExecute = false;
                                 process.Start();
-                                // The exit code is not checked, so a failed msiexec still counts
-                                // as success.
                                 process.WaitForExit();
+                                if (process.ExitCode != 0)
+                                    e.Result = $"Распаковка дистрибутива завершилась с кодом {process.ExitCode}";
                             }
                         }
                     }
+                    if (!found)
+                        e.Result = $"Дистрибутив iiko{editionVersion.Edition} ver. {editionVersion.Version} не найден на сервере";
                 }
                 catch (Exception exc)
                 {
@@ -192,12 +198,13 @@ namespace pelvaZa.Models
 
         void ProgressCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Exceptions are caught in DoWork, so e.Error stays unset and the string result
-            // decides instead.
-            bool hasError = e.Result is string;
+            // DoWork catches its exceptions into a string result; one that escapes it, such as
+            // from the SftpService constructor or the finally block, sets e.Error, and reading
+            // e.Result then throws, so e.Error is looked at first.
+            bool hasError = e.Error != null || e.Result is string;
             if (hasError)
             {
-                System.Windows.MessageBox.Show($"Произошла ошибка при загрузке дистрибутива:\n\n{e.Result}", "Запуск iiko", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                System.Windows.MessageBox.Show($"Произошла ошибка при загрузке дистрибутива:\n\n{e.Error?.Message ?? e.Result}", "Запуск iiko", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
             progressWindow.Hide();
             progressViewModel.Progress = 0;

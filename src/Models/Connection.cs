@@ -306,7 +306,8 @@ namespace pelvaZa.Models
                 $"ServerName={this.ServerName};\n" +
                 $"ServerState={this.ServerState};\n" +
                 $"Login={this.Login};\n" +
-                $"Password={this.Password};\n" +
+                // Only whether a password is saved is shown, never the password itself.
+                $"Password={(string.IsNullOrEmpty(this.Password) ? string.Empty : "***")};\n" +
                 $"Edition={this.Edition};\n" +
                 $"Version={this.Version}";
         }

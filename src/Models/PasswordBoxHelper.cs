@@ -34,11 +34,11 @@ namespace pelvaZa.Models
             // write the value back into the property in a loop.
             password.PasswordChanged -= Box_PasswordChanged;
             // new value password to box
-            SecureString newPassword = e.NewValue as SecureString;
-            if (newPassword != null)
-                password.Password = PasswordBoxHelper.ConvertToUnsecureString(newPassword);
-            else
-                password.Password = string.Empty;
+            // The box already holds the text when the change came from its own typing; writing it
+            // again would move the caret.
+            string newPassword = PasswordBoxHelper.ConvertToUnsecureString(e.NewValue as SecureString);
+            if (password.Password != newPassword)
+                password.Password = newPassword;
 
             password.PasswordChanged += Box_PasswordChanged;
         }
@@ -50,7 +50,7 @@ namespace pelvaZa.Models
                 return;
 
             // Copies the box's SecureString into the bound property, which re-enters
-            // OnSecurePasswordChanged and rewrites the box with the same text.
+            // OnSecurePasswordChanged; the box keeps its text there.
             SetSecurePassword(password, password.SecurePassword);
         }
 

@@ -239,8 +239,13 @@ namespace pelvaZa.ViewModels
                     officeLaunchCommand = new RelayCommand(obj =>
                     {
                         if (obj is Connection connection) {
-                            // new Uri throws on a relative or malformed ServerAddress; the
-                            // can-execute check only rules out an empty one.
+                            // An imported address may be no HTTP(S) URL at all, on which new Uri
+                            // throws; the can-execute check only rules out an empty one.
+                            string addressError = connection["ServerAddress"];
+                            if (!string.IsNullOrEmpty(addressError)) {
+                                MessageBox.Show(addressError, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                                return;
+                            }
                             var response = iikoService.GetServerInfo(new Uri(connection.ServerAddress));
                             if (response == null) {
                                 MessageBox.Show("Сервер недоступен!", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -32,12 +32,12 @@ namespace pelvaZa.Views
             ViewModel.Connection.ServerState = null;
 
             var textBox = (Control) sender;
+            // Drops any earlier lookup error so the check below sees only the binding's own
+            // validation errors, which UpdateSource sets again.
+            Validation.ClearInvalid(textBox.GetBindingExpression(TextBox.TextProperty));
             // The address binding is Explicit, so ServerAddress is written only here, when focus
             // leaves the box.
             textBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-            // Drops any earlier lookup error so the check below sees only the binding's own
-            // validation errors.
-            Validation.ClearInvalid(textBox.GetBindingExpression(TextBox.TextProperty));
 
             if (Validation.GetErrors(ServerAddessTextBox).Count > 0)
                 return;
