@@ -122,7 +122,7 @@ namespace pelvaZa.ViewModels
                         var model = new EditConnectionViewModel(new Connection(), extractGroups());
                         
                         var dialog = new EditConnectionWindow(new IikoService()) {
-                            Owner = (Application.Current as App).MainWindow,
+                            Owner = Application.Current.MainWindow,
                             DataContext = model,
                         };
 
@@ -158,7 +158,7 @@ namespace pelvaZa.ViewModels
                         var model = new EditConnectionViewModel((Connection)this.SelectedConnection.Clone(), extractGroups());
                         
                         var dialog = new EditConnectionWindow(new IikoService()) {
-                            Owner = (Application.Current as App).MainWindow,
+                            Owner = Application.Current.MainWindow,
                             DataContext = model,
                         };
 
@@ -221,7 +221,7 @@ namespace pelvaZa.ViewModels
                     {
                         if (obj is Connection connection)
                         {
-                            backgroundProcess.Run((Application.Current as App).MainWindow, new EditionVersion(connection.Edition, connection.Version));
+                            backgroundProcess.Run(Application.Current.MainWindow, new EditionVersion(connection.Edition, connection.Version));
                         }
                     },
                     (obj) => this.SelectedConnection != null));
@@ -294,7 +294,7 @@ namespace pelvaZa.ViewModels
                                     }
                                 };
                                 backgroundProcess.RunCompleted += handler;
-                                backgroundProcess.Run((Application.Current as App).MainWindow, new EditionVersion(connection.Edition, connection.Version));
+                                backgroundProcess.Run(Application.Current.MainWindow, new EditionVersion(connection.Edition, connection.Version));
                             } else {
                                 iikoService.OpenOffice(connection);
                             }
@@ -444,7 +444,7 @@ namespace pelvaZa.ViewModels
                             var vm = new ShareImportConflictViewModel(conflicts);
                             var dialog = new ShareImportConflictWindow
                             {
-                                Owner = (Application.Current as App).MainWindow,
+                                Owner = Application.Current.MainWindow,
                                 DataContext = vm,
                             };
                             // Closing the conflict dialog without confirming cancels the whole
