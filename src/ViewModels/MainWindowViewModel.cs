@@ -192,15 +192,15 @@ namespace pelvaZa.ViewModels
                   removeCommand ??
                   (removeCommand = new RelayCommand(obj =>
                   {
-                      // The pattern variable shadows the SelectedConnection property; the item
-                      // removed is the command parameter, not necessarily the current selection.
-                      if (obj is Connection SelectedConnection)
+                      // The item removed is the command parameter, not necessarily the current
+                      // selection.
+                      if (obj is Connection connection)
                       {
-                          if (MessageBox.Show("Удалить " + SelectedConnection.Title + "?\n\nЭта операция не обратима.\nДанные будут удалены безвозвратно!",
+                          if (MessageBox.Show("Удалить " + connection.Title + "?\n\nЭта операция не обратима.\nДанные будут удалены безвозвратно!",
                                "Подтверждение удаления",
                                MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                           {
-                              Connections.Remove(SelectedConnection);
+                              Connections.Remove(connection);
                           }
                       }
                   },
