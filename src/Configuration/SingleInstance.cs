@@ -33,20 +33,20 @@ namespace pelvaZa.Configuration
                     Process anotherProcess = processes.FirstOrDefault(p => p.Id != current.Id);
                     if (anotherProcess != null)
                     {
-                        IntPtr intPtr = anotherProcess.MainWindowHandle;
+                        IntPtr mainWindowHandle = anotherProcess.MainWindowHandle;
                         // A zero handle means the other process has no main window yet, or its
                         // window is hidden. True is still returned, but nothing is activated.
-                        if (intPtr != IntPtr.Zero)
+                        if (mainWindowHandle != IntPtr.Zero)
                         {
                             // If iconic, we really need to restore the window
                             // "And it shall be done in two steps" ;)
-                            if (User32API.IsIconic(intPtr))
+                            if (User32API.IsIconic(mainWindowHandle))
                             {
                                 // A minimised window must be restored first, or
                                 // SetForegroundWindow would activate it while it stays minimised.
-                                User32API.ShowWindow(intPtr, User32API.SW_RESTORE);
+                                User32API.ShowWindow(mainWindowHandle, User32API.SW_RESTORE);
                             }
-                            User32API.SetForegroundWindow(intPtr);
+                            User32API.SetForegroundWindow(mainWindowHandle);
                         }
                     }
                     // The result does not depend on whether the window was activated; only the
