@@ -134,18 +134,18 @@ namespace pelvaZa.Models
                             {
                                 // Starts from the batch's count, so a file that reports no
                                 // progress, such as an empty one, keeps the count.
-                                long _bytes = downloaded;
+                                long batchBytes = downloaded;
                                 sftp.DownloadFile(msiFile, tmpDir, (bytes) => {
                                     // Progress for the whole batch: with a 100 MB file already
                                     // done and 50 of the next file's bytes downloaded out of 200
                                     // MB total, this gives 75%.
-                                    _bytes = downloaded + (long)bytes;
-                                    int progress = (int)(((double)_bytes) / total * 100);
+                                    batchBytes = downloaded + (long)bytes;
+                                    int progress = (int)(((double)batchBytes) / total * 100);
                                     (sender as BackgroundWorker).ReportProgress(progress);
                                 });
                                 // Carries this file's final byte count forward as the base offset
                                 // for the next file.
-                                downloaded = _bytes;
+                                downloaded = batchBytes;
                             }
                             string distrDir = Path.Combine(Utils.APPLICATION_APPS_FOLDER, editionVersion.Version);
                             if (!Directory.Exists(distrDir))
