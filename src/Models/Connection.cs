@@ -351,22 +351,21 @@ namespace pelvaZa.Models
         public string IsPresent { get; set; }
 
         /// <summary>
-        /// The null-conditional calls let a partially filled reply print, with missing fields shown
-        /// empty.
+        /// A partially filled reply prints too, with missing fields shown empty.
         /// </summary>
         public override string ToString()
         {
             return $"{base.ToString()}: " +
-                $"ServerName={this.ServerName?.ToString()}; " +
-                $"Edition={this.Edition?.ToString()}; " +
-                $"Version={this.Version?.ToString()}; " +
-                $"ComputerName={this.ComputerName?.ToString()}; " +
-                $"ServerState={this.ServerState?.ToString()}; " +
-                $"Protocol={this.Protocol?.ToString()}; " +
-                $"ServerAddr={this.ServerAddr?.ToString()}; " +
-                $"ServerSubUrl={this.ServerSubUrl?.ToString()}; " +
-                $"Port={this.Port?.ToString()}; " +
-                $"IsPresen={this.IsPresent?.ToString()}";
+                $"ServerName={this.ServerName}; " +
+                $"Edition={this.Edition}; " +
+                $"Version={this.Version}; " +
+                $"ComputerName={this.ComputerName}; " +
+                $"ServerState={this.ServerState}; " +
+                $"Protocol={this.Protocol}; " +
+                $"ServerAddr={this.ServerAddr}; " +
+                $"ServerSubUrl={this.ServerSubUrl}; " +
+                $"Port={this.Port}; " +
+                $"IsPresen={this.IsPresent}";
         }
     }
 }
